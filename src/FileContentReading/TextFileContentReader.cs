@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace FileJugglerCore.FileContentReading
+{
+    /// <summary>
+    /// Reads a file as text, trying strict UTF-8 first and falling back to the machine's default
+    /// encoding.
+    /// </summary>
+    public class TextFileContentReader : FileContentReader
+    {
+        public TextFileContentReader(FileInfo fileInfo) : base(fileInfo)
+        {
+        }
+
+        public override string ReadContent()
+        {
+            try
+            {
+                // Keeps the file's own line endings; only ReadText(true) turns CRLF into LF.
+                return ReadText(false);
+            }
+            catch (Exception ex)
+            {
+                // Wraps any failure, including I/O errors, with the file name and keeps the
+                // original as the inner exception.
+                throw new FileContentReaderException($"Could not read text from {Path.GetFileName(FilePath)}: {ex.Message}", ex);
+            }
+        }
+
+
+    public string ReadText(bool unixLineEndings)
+    {
+        var bytes = File.ReadAllBytes(FilePath);
+
+        // We should be able to succesfully detect the encoding if UTF-8 with BOM is present.
+        var utf8String = GetUtf8String(bytes);
+        if (utf8String == null)
+        {
+            // Invalid UTF-8 characters. Use machine's default encoding.
+            utf8String = GetDefaultString(bytes);
+        }
+
+                    if (unixLineEndings)
+        {
+            // Only CRLF pairs change; a lone CR stays.
+            utf8String = utf8String.Replace("\r\n", "\n");
+        }
+
+        return utf8String;
+        }
+
+        private string GetUtf8String(byte[] bytes)
+        {
+            // The second argument makes invalid bytes throw instead of becoming U+FFFD, which is
+            // how invalid UTF-8 gets detected here.
+            var encoding = new UTF8Encoding(true, true);
+            try
+            {
+                return encoding.GetString(bytes);
+            }
+            catch (DecoderFallbackException)
+            {
+                // Invalid UTF-8 characters
+                return null;
+            }
+        }
+
+        private string GetDefaultString(byte[] bytes)
+        {
+            // On .NET Framework this is the ANSI code page, so the same bytes can decode
+            // differently on another machine.
+            var encoding = Encoding.Default;
+            return encoding.GetString(bytes);
+        }
+
+    }
+}
