@@ -4,6 +4,9 @@ using FileJugglerCore.RuleExecution;
 using System;
 using System.IO;
 using System.Linq;
+using SharpCompress.Archives;
+using SharpCompress.Archives.Rar;
+using SharpCompress.Readers;
 
 namespace FileJugglerCore.Actions
 {

@@ -1,5 +1,4 @@
 using FileJugglerCore.FileSystem;
-using FileJugglerCore.Logging;
 using Sentry;
 using System;
 using System.IO;

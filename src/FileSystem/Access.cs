@@ -76,7 +76,7 @@ namespace FileJugglerCore.FileSystem
         /// </summary>
         /// <param name="folderPath"></param>
         /// <returns></returns>
-        public static bool HasWriteAccessToFolder(string folderPath)
+        public static bool HasWriteAccessToFolder(this string folderPath)
         {
             if (!Directory.Exists(folderPath))
             {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using FileJugglerCore.Shared;
 
 namespace FileJugglerCore.FileSystem
 {

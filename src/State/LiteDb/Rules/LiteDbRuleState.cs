@@ -84,6 +84,38 @@ namespace FileJugglerCore.State.LiteDb.Rules
             });
         }
 
+        /// <summary>
+        /// A multipart archive is recorded by the path and modified time of its first part.
+        /// </summary>
+        public void AddExtractedMultipartArchive(string path, DateTime modified)
+        {
+            try
+            {
+                dbLock.EnterWriteLock();
+                var archives = database.GetCollection<ExtractedMultipartArchive>();
+                archives.DeleteMany(x => x.FilePath == path);
+                archives.Insert(new ExtractedMultipartArchive { FilePath = path, ModifiedTicks = modified.Ticks });
+            }
+            finally
+            {
+                dbLock.ExitWriteLock();
+            }
+        }
+
+        public bool MultipartArchiveExtracted(string path, DateTime modified)
+        {
+            try
+            {
+                dbLock.EnterReadLock();
+                var archive = database.GetCollection<ExtractedMultipartArchive>().FindOne(x => x.FilePath == path);
+                return archive != null && archive.ModifiedTicks == modified.Ticks;
+            }
+            finally
+            {
+                dbLock.ExitReadLock();
+            }
+        }
+
         private void AddIgnoreFile<TCollection>(TCollection entry) where TCollection : IgnoreFile
         {
             try

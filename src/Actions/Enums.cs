@@ -1,0 +1,16 @@
+namespace FileJugglerCore.Actions
+{
+    public enum TargetFileExistsHandling
+    {
+        Rename,
+        Overwrite,
+        Skip
+    }
+
+    public enum SortType
+    {
+        ByFileType,
+        ByMonth,
+        ByDay
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using LiteDB;
+
+namespace FileJugglerCore.Log
+{
+    /// <summary>
+    /// The log database, Log.db in the configuration's State folder. Each call opens it, runs the
+    /// work under one lock and closes it again, so no handle stays open between writes.
+    /// </summary>
+    public static class LogDatabase
+    {
+        private static readonly object databaseLock = new object();
+
+        public static string FilePath => Path.Combine(Configuration.ConfigurationPath, "State", "Log.db");
+
+        public static T Execute<T>(bool readOnly, Func<LiteDatabase, T> work)
+        {
+            lock (databaseLock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                using var database = new LiteDatabase(new ConnectionString { Filename = FilePath, ReadOnly = readOnly });
+                return work(database);
+            }
+        }
+
+        public static void Execute(bool readOnly, Action<LiteDatabase> work)
+        {
+            Execute(readOnly, database =>
+            {
+                work(database);
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// Rewrites the file without the space left by deleted entries.
+        /// </summary>
+        public static void Compact()
+        {
+            Execute(false, database => database.Rebuild());
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace FileJugglerCore.RuleExecution
+{
+    public enum ActionStatus
+    {
+        Success,
+        Fail,
+        Retry,
+        Pending
+    }
+}
