@@ -36,8 +36,10 @@ namespace FileJugglerCore
         /// <param name="includeSubfolders"></param>
         public static void AddDirectory(string path, bool includeSubfolders = false)
         {
-            // Ensures a trailing separator so that c:\win cannot prefix-match c:\windows\; an
-            // empty path throws here.
+            // An empty path (the system directory under Mono) adds nothing. Ensures a trailing
+            // separator so that c:\win cannot prefix-match c:\windows\.
+            if (path == "")
+                return;
             if (path[path.Length - 1] != '\\')
             {
                 path += '\\';

@@ -86,7 +86,7 @@ namespace FileJugglerCore.Actions
                     return;
                 }
 
-                var parentFolder = directoryPath.Substring(0, directoryPath.LastIndexOf('\\'));
+                var parentFolder = directoryPath.Substring(0, directoryPath.LastIndexOf(Path.DirectorySeparatorChar));
 
                 DeleteFolderIfEmpty(parentFolder);
             }

@@ -101,7 +101,7 @@ namespace FileJugglerCore.Actions {
 		// Keeps the path relative to the watched folder. For example, watch folder C:\In and file
 		// folder C:\In\a\b give the entry prefix "a\b\". A file directly in the watch folder gets
 		// the prefix "\".
-		folderPathInZip = FileInformation.Folder.Substring(sourceDirectoryPath.Length).Trim('\\') + "\\";
+		folderPathInZip = FileInformation.Folder.Substring(sourceDirectoryPath.Length).Trim(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 	  }
 	  string entryName = folderPathInZip + FileInformation.Name;
 	  int multiplyer = 1;

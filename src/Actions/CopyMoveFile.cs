@@ -58,7 +58,7 @@ namespace FileJugglerCore.Actions
                 //If MaintainSubfolderStructure
                 //Add subfolders in source path to target path
                 var parentRoot = FileInformation.GetSourceWatchdirectoryPath(SourceRule);
-                var additionalFolderPath = FileInformation.Folder.Substring(parentRoot.Length).Trim('\\');
+                var additionalFolderPath = FileInformation.Folder.Substring(parentRoot.Length).Trim(Path.DirectorySeparatorChar);
                 workingTargetFolder = Path.Combine(workingTargetFolder, additionalFolderPath);
             }
 

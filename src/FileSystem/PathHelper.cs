@@ -53,7 +53,7 @@ namespace FileJugglerCore.FileSystem
                 foreach (var c in Path.GetInvalidFileNameChars())
                 {
                     //Ignore the Slashes, they are fine...
-                    if (c == '\\')
+                    if (c == Path.DirectorySeparatorChar)
                         continue;
                     result = result.Replace(c.ToString(), "");
                 }
@@ -186,7 +186,7 @@ namespace FileJugglerCore.FileSystem
                 var pathRoot = Path.GetPathRoot(path);
 
                 // Root
-                if (pathRoot.StartsWith(@"\\") || pathRoot.StartsWith(@"//"))
+                if (pathRoot.StartsWith(@"\\") || pathRoot.StartsWith(@"//") || (pathRoot == "/" && Path.DirectorySeparatorChar == '/'))
                 {
                     return true;
                 }
