@@ -55,7 +55,7 @@ namespace FileJugglerCore.ExceptionReporting
         {
             try
             {
-                using var db = new LiteDB.LiteDatabase(exceptionReportDatabaseFilePath);
+                using var db = new State.LiteDb.LiteDbFile(exceptionReportDatabaseFilePath);
                 var col = db.GetCollection<ExceptionReportDbEntry>();
 
                 var remotes = col.Count(LiteDB.Query.And(
@@ -77,7 +77,7 @@ namespace FileJugglerCore.ExceptionReporting
         {
             try
             {
-                using var db = new LiteDB.LiteDatabase(exceptionReportDatabaseFilePath);
+                using var db = new State.LiteDb.LiteDbFile(exceptionReportDatabaseFilePath);
 
                 var exceptionDbEntry = new ExceptionReportDbEntry
                 {

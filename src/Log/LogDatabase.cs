@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using FileJugglerCore.State.LiteDb;
 using LiteDB;
 
 namespace FileJugglerCore.Log
@@ -19,7 +20,7 @@ namespace FileJugglerCore.Log
             lock (databaseLock)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                using var database = new LiteDatabase(new ConnectionString { Filename = FilePath, ReadOnly = readOnly });
+                using var database = readOnly ? new LiteDatabase(new ConnectionString { Filename = FilePath, ReadOnly = true }) : new LiteDbFile(FilePath);
                 return work(database);
             }
         }

@@ -56,7 +56,7 @@ namespace FileJugglerCore.State.LiteDb.Controller
             {
                 try
                 {
-                    database = new LiteDatabase(databasePath);
+                    database = new LiteDbFile(databasePath);
                 }
                 catch (IOException e)
                 {

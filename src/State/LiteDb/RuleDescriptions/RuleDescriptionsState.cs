@@ -34,7 +34,7 @@ namespace FileJugglerCore.State.LiteDb.RuleDescriptions
                     // ignored
                 }
             }
-            Database = new LiteDatabase(Path.Combine(directoryPath, "RuleDescriptions.db"));
+            Database = new LiteDbFile(Path.Combine(directoryPath, "RuleDescriptions.db"));
         }
 
         public Dictionary<Guid, string> GetRuleDescriptions()

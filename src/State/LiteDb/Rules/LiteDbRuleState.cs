@@ -46,7 +46,7 @@ namespace FileJugglerCore.State.LiteDb.Rules
                 dbLock.EnterWriteLock();
                 // Each rule gets its own database file named after the rule id, so clearing or
                 // deleting one rule's history leaves the others untouched.
-                database = new LiteDatabase(Path.Combine(stateFolder, ruleId + ".db"));
+                database = new LiteDbFile(Path.Combine(stateFolder, ruleId + ".db"));
                 var processedIgnoreFiles = database.GetCollection<ProcessedIgnoreFile>();
                 // Indexes on the path keep per-file lookups fast; they are not unique, so
                 // uniqueness relies on the update-or-insert logic below.
