@@ -27,10 +27,10 @@ namespace FileJugglerCore.Variables.FileNameAndPath
         {
             // A root such as "C:\" comes back as "C:" once the trailing backslash is trimmed.
             string folderPath = Path.GetDirectoryName(ruleFileInformation.FullName);
-            folderPath = folderPath.TrimEnd('\\');
-            // Only a backslash counts as a separator, so a path that uses forward slashes yields
-            // its whole folder path.
-            Content = folderPath.Split('\\').Last();
+            folderPath = folderPath.TrimEnd(Path.DirectorySeparatorChar);
+            // Only the platform's separator counts, so on Windows a path that uses forward
+            // slashes yields its whole folder path.
+            Content = folderPath.Split(Path.DirectorySeparatorChar).Last();
             return true;
         }
 
