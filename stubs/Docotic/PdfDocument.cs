@@ -1,7 +1,6 @@
 // Stand-in for the PdfDocument/PdfInfo types of the BitMiracle Docotic.Pdf library (not served
 // here): the members the core calls, reading the PDF with the PdfPig package.
 using System;
-using System.Globalization;
 using System.Linq;
 
 namespace BitMiracle.Docotic.Pdf
@@ -22,8 +21,8 @@ namespace BitMiracle.Docotic.Pdf
                 Keywords = information.Keywords,
                 Creator = information.Creator,
                 Author = information.Author,
-                CreationDate = ParseDate(information.CreationDate),
-                ModifiedDate = ParseDate(information.ModifiedDate)
+                CreationDate = information.GetCreatedDateTimeOffset()?.DateTime,
+                ModifiedDate = information.GetModifiedDateTimeOffset()?.DateTime
             };
         }
 
@@ -35,21 +34,6 @@ namespace BitMiracle.Docotic.Pdf
         public string GetText()
         {
             return string.Join("\n", document.GetPages().Select(page => page.Text));
-        }
-
-        /// <summary>
-        /// Reads a PDF date such as "D:20210325143000+01'00'"; the offset, when present, is
-        /// dropped.
-        /// </summary>
-        private static DateTime? ParseDate(string pdfDate)
-        {
-            if (string.IsNullOrWhiteSpace(pdfDate))
-                return null;
-            var digits = new string(pdfDate.Replace("D:", "").TakeWhile(char.IsDigit).ToArray());
-            var formats = new[] { "yyyyMMddHHmmss", "yyyyMMddHHmm", "yyyyMMddHH", "yyyyMMdd", "yyyyMM", "yyyy" };
-            if (DateTime.TryParseExact(digits, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
-                return date;
-            return null;
         }
 
         public void Dispose()
