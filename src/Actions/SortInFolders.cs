@@ -15,6 +15,7 @@ namespace FileJugglerCore.Actions
 
         protected override ActionStatus RunInternal()
         {
+            var targetDir = TargetDirectory;
             if (string.IsNullOrWhiteSpace(TargetDirectory))
                 TargetDirectory = Path.GetDirectoryName(FileInformation.FullName);
 
@@ -33,7 +34,6 @@ namespace FileJugglerCore.Actions
                     break;
             }
 
-            var targetDir = TargetDirectory;
             TargetDirectory = Path.Combine(TargetDirectory, sortInFolder);
 
             var result = base.RunInternal();
