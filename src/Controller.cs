@@ -45,7 +45,9 @@ namespace FileJugglerCore
         private readonly object enabledRulesLock = new object();
         private HashSet<Rule> enabledRules = new HashSet<Rule>();
         private RuleDescriptionsState ruleDescriptionsState;
+        private List<Variable> userVariables = new List<Variable>();
         private Serilog.Core.Logger serilogLogger;
+        private IFileJugglerLogger logger;
         private Thread evaluationThread;
         private volatile bool stopping;
 
@@ -59,10 +61,6 @@ namespace FileJugglerCore
         public static string EvernoteAuthToken => controllerState?.Evernote.GetAuthToken();
 
         public AsyncObservableCollection<RuleItem> RuleItems { get; } = new AsyncObservableCollection<RuleItem>();
-
-        public List<Variable> UserVariables { get; private set; } = new List<Variable>();
-
-        public IFileJugglerLogger Logger { get; private set; }
 
         public IEnumerable<Rule> Rules => RuleItems.SelectMany(item => item is RuleGroup group ? group.Rules : (IEnumerable<Rule>)new[] { (Rule)item });
 
@@ -86,7 +84,7 @@ namespace FileJugglerCore
                 var configurationData = configuration.Load();
                 foreach (var ruleItem in configurationData.Rules)
                     RuleItems.Add(ruleItem);
-                UserVariables = configurationData.UserVariables;
+                userVariables = configurationData.UserVariables;
             }
 
             controllerState = new LiteDbControllerState();
@@ -96,8 +94,8 @@ namespace FileJugglerCore
                 .WriteTo.Sink(new PeriodicBatchingSink(new FileJugglerLiteDbSink(), new PeriodicBatchingSinkOptions { Period = TimeSpan.FromSeconds(1) }))
                 .WriteTo.Console(outputTemplate: "{Timestamp:HH:mm:ss} [{Level:u3}] {Rule} {Message:lj}{NewLine}{Exception}")
                 .CreateLogger();
-            Logger = new FileJugglerLogger(serilogLogger);
-            new LiteDbLogPurger(logSettings.PurgeLog ? logSettings.LogPurgeAfterDays : 0, Logger).Start();
+            logger = new FileJugglerLogger(serilogLogger);
+            new LiteDbLogPurger(logSettings.PurgeLog ? logSettings.LogPurgeAfterDays : 0, logger).Start();
 
             ruleDescriptionsState = new RuleDescriptionsState();
             foreach (var rule in Rules)
@@ -167,11 +165,11 @@ namespace FileJugglerCore
         {
             try
             {
-                configuration.Save(new ConfigurationData { Rules = RuleItems.ToList(), UserVariables = UserVariables });
+                configuration.Save(new ConfigurationData { Rules = RuleItems.ToList(), UserVariables = userVariables });
             }
             catch (Exception e)
             {
-                Logger.Error(e, "Could not save the configuration: {error}", e.Message);
+                logger.Error(e, "Could not save the configuration: {error}", e.Message);
             }
         }
 
@@ -257,7 +255,7 @@ namespace FileJugglerCore
                 catch (Exception e)
                 {
                     new ExceptionReporter().ReportException(e);
-                    Logger.Error(e, "Could not evaluate {file} for rule {rule}", filePath, rule);
+                    logger.Error(e, "Could not evaluate {file} for rule {rule}", filePath, rule);
                 }
             }
         }
@@ -285,13 +283,13 @@ namespace FileJugglerCore
             if (!File.Exists(filePath))
                 return;
 
-            var fileInformation = new RuleFileInformation(filePath, UserVariables);
+            var fileInformation = new RuleFileInformation(filePath, userVariables);
             if (rule.State.ShouldIgnoreFile(fileInformation) || rule.State.FileHasBeenEvaluatedFalse(fileInformation))
                 return;
 
-            var logger = new FileJugglerLogger(serilogLogger.ForContext("Rule", rule.ToString()));
-            logger.Debug("Evaluating {file} ({trigger})", filePath, change.ChangedTriggerDescription);
-            var result = rule.Condition.Evaluate(fileInformation, logger);
+            var ruleLogger = new FileJugglerLogger(serilogLogger.ForContext("Rule", rule.ToString()));
+            ruleLogger.Debug("Evaluating {file} ({trigger})", filePath, change.ChangedTriggerDescription);
+            var result = rule.Condition.Evaluate(fileInformation, ruleLogger);
             if (!result.Result)
             {
                 if (result.RetryAfter.HasValue)
@@ -309,13 +307,13 @@ namespace FileJugglerCore
                 ActionStatus status;
                 try
                 {
-                    status = action.Run(rule, fileInformation, logger);
+                    status = action.Run(rule, fileInformation, ruleLogger);
                 }
                 catch (Exception e)
                 {
                     var actionFailedException = new ActionFailedException(action, e);
                     new ExceptionReporter().ReportException(actionFailedException);
-                    logger.Error(actionFailedException, "{action} failed on {file}", action.Name, fileInformation.FullName);
+                    ruleLogger.Error(actionFailedException, "{action} failed on {file}", action.Name, fileInformation.FullName);
                     return;
                 }
 
