@@ -51,7 +51,7 @@ namespace FileJugglerCore.Tests
             var blocked = WriteFile("out/blocked", "a file where the target folder goes");
             WriteFile("retry/a.txt", "a");
             var young = WriteFile("date/b.txt", "b");
-            File.SetLastWriteTime(young, DateTime.Now.AddSeconds(-55));
+            File.SetLastWriteTime(young, DateTime.Now.AddSeconds(-50));
             var olderThanAMinute = new DateVariableCondition { VariableId = ModifiedDate, DateInterval = DateInterval.Minutes, Number = 1 };
             SaveConfiguration(
                 NewRule(retryWatch, new AllFiles(), new MoveFile { TargetDirectory = blocked }),
