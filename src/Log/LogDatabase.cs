@@ -13,7 +13,7 @@ namespace FileJugglerCore.Log
     {
         private static readonly object databaseLock = new object();
 
-        public static string FilePath => Path.Combine(Configuration.ConfigurationPath, "State", "Log.db");
+        private static string FilePath => Path.Combine(Configuration.ConfigurationPath, "State", "Log.db");
 
         public static T Execute<T>(bool readOnly, Func<LiteDatabase, T> work)
         {

@@ -18,7 +18,6 @@ namespace Evernote.EDAM.Type
 {
     public class Note
     {
-        public string Guid { get; set; }
         public string Title { get; set; }
         public string Content { get; set; }
         public string NotebookGuid { get; set; }
@@ -57,16 +56,11 @@ namespace Evernote.EDAM.Error
 {
     public enum EDAMErrorCode
     {
-        UNKNOWN = 1,
         BAD_DATA_FORMAT = 2,
         PERMISSION_DENIED = 3,
-        INTERNAL_ERROR = 4,
         DATA_REQUIRED = 5,
-        LIMIT_REACHED = 6,
-        QUOTA_REACHED = 7,
         INVALID_AUTH = 8,
         AUTH_EXPIRED = 9,
-        DATA_CONFLICT = 10,
         ENML_VALIDATION = 11
     }
 
@@ -159,8 +153,7 @@ namespace Evernote.EDAM.NoteStore
                 if (notebook != Account.DefaultNotebook && !Directory.Exists(notebookFolder))
                     throw new EDAMUserException(EDAMErrorCode.PERMISSION_DENIED);
 
-                note.Guid = System.Guid.NewGuid().ToString();
-                var noteFolder = Directory.CreateDirectory(Path.Combine(notebookFolder, note.Guid)).FullName;
+                var noteFolder = Directory.CreateDirectory(Path.Combine(notebookFolder, System.Guid.NewGuid().ToString())).FullName;
                 using (var md5 = MD5.Create())
                 {
                     foreach (var resource in note.Resources ?? new List<Resource>())

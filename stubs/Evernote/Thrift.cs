@@ -20,9 +20,6 @@ namespace Thrift.Transport
 
     public class TTransportException : Exception
     {
-        public TTransportException(string message) : base(message)
-        {
-        }
     }
 }
 
