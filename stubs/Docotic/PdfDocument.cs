@@ -2,6 +2,7 @@
 // here): the members the core calls, reading the PDF with the PdfPig package.
 using System;
 using System.Linq;
+using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 
 namespace BitMiracle.Docotic.Pdf
 {
@@ -29,11 +30,11 @@ namespace BitMiracle.Docotic.Pdf
         public PdfInfo Info { get; }
 
         /// <summary>
-        /// The text of every page, a page per line.
+        /// The text of every page line by line, pages separated by a line break.
         /// </summary>
         public string GetText()
         {
-            return string.Join("\n", document.GetPages().Select(page => page.Text));
+            return string.Join("\n", document.GetPages().Select(page => ContentOrderTextExtractor.GetText(page)));
         }
 
         public void Dispose()

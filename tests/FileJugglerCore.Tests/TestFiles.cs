@@ -13,13 +13,17 @@ namespace FileJugglerCore.Tests
     /// </summary>
     public static class TestFiles
     {
-        public static string Pdf(string path, string title, string author, string text)
+        public static string Pdf(string path, string title, string author, params string[] lines)
         {
             var builder = new PdfDocumentBuilder();
             builder.DocumentInformation.Title = title;
             builder.DocumentInformation.Author = author;
             var font = builder.AddStandard14Font(Standard14Font.Helvetica);
-            builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4).AddText(text, 12, new PdfPoint(25, 700), font);
+            var page = builder.AddPage(UglyToad.PdfPig.Content.PageSize.A4);
+            for (var i = 0; i < lines.Length; i++)
+            {
+                page.AddText(lines[i], 12, new PdfPoint(25, 700 - 20 * i), font);
+            }
             File.WriteAllBytes(path, builder.Build());
             return path;
         }

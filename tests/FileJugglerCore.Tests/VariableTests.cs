@@ -76,7 +76,10 @@ namespace FileJugglerCore.Tests
         {
             var contents = new FileContentsVariable();
             Assert.Equal("plain text", Content(WriteFile("a.txt", "plain text"), contents));
-            Assert.Contains("Invoice 77", Content(TestFiles.Pdf(Path.Combine(Work, "a.pdf"), "t", "a", "Invoice 77"), contents));
+            var pdf = TestFiles.Pdf(Path.Combine(Work, "a.pdf"), "t", "a", "Customer: Globex", "Total: 12");
+            Assert.Contains("Total: 12", Content(pdf, contents));
+            var customer = new FileContentsRegexVariable { Id = Guid.NewGuid(), RegularExpression = @"Customer: (\w+)", CaptureGroupUsage = RegexCaptureGroupUsage.UseFirstCaptureGroup };
+            Assert.Equal("Globex", Content(pdf, customer, customer));
             var docx = TestFiles.Docx(Path.Combine(Work, "a.docx"), "First paragraph", "Second");
             Assert.Equal("First paragraph\r\nSecond\r\n", Content(docx, contents));
             Assert.Equal("First paragraph\nSecond\n", new DocxContentReader(new FileInfo(docx)).ExtractWordDocumentText(true));
