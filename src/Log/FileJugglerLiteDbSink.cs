@@ -34,6 +34,7 @@ namespace FileJugglerCore.Log {
             // Formatting happens before the database is opened, so the time spent inside Execute
             // stays short.
             var documents = batch.Select(e => AsDocument(e, formatter)).ToList();
+            var rebuild = false;
             LogDatabase.Execute(false, (db) => {
                 var collection = db.GetCollection("log");
 
@@ -45,11 +46,14 @@ namespace FileJugglerCore.Log {
                     }
 
                     db.UserVersion = LogConfiguration.LogDbIndexVersion;
-                    db.Rebuild();
+                    rebuild = true;
                 }
 
                 collection.Insert(documents);
             });
+            if (rebuild) {
+                LogDatabase.Compact();
+            }
         }
 
         // NOTE: Always expected on an empty batch.

@@ -39,7 +39,10 @@ namespace FileJugglerCore.Log
         /// </summary>
         public static void Compact()
         {
-            Execute(false, database => database.Rebuild());
+            lock (databaseLock)
+            {
+                LiteDbFile.Rebuild(FilePath);
+            }
         }
     }
 }

@@ -52,25 +52,34 @@ namespace FileJugglerCore.Tests
         }
 
         [Fact]
-        public void LogSinkWritesAndPurgerDeletesOldEntries()
+        public void LogSinkWritesAndPurgerDeletesOldEntriesAndCompacts()
         {
             using (var logger = new LoggerConfiguration().WriteTo.Sink(new PeriodicBatchingSink(new FileJugglerLiteDbSink(), new PeriodicBatchingSinkOptions())).CreateLogger())
             {
                 logger.ForContext("Rule", "Tidy").Information("Moved {file}", "a.txt");
-                var oldTemplate = new MessageTemplateParser().Parse("Long ago");
-                logger.Write(new LogEvent(DateTimeOffset.Now.AddDays(-10), LogEventLevel.Warning, null, oldTemplate, Enumerable.Empty<LogEventProperty>()));
+                var oldTemplate = new MessageTemplateParser().Parse("Long ago, a message long enough to fill some pages");
+                for (var i = 0; i < 1001; i++)
+                    logger.Write(new LogEvent(DateTimeOffset.Now.AddDays(-10), LogEventLevel.Warning, null, oldTemplate, Enumerable.Empty<LogEventProperty>()));
             }
 
             var entries = LogDatabase.Execute(true, db => db.GetCollection("log").FindAll().ToList());
-            Assert.Equal(2, entries.Count);
+            Assert.Equal(1002, entries.Count);
             var moved = entries.Single(e => e["_m"] == "Moved \"a.txt\"");
             Assert.Equal("Tidy", moved["Rule"].AsString);
             Assert.Equal("Information", moved["_l"].AsString);
             Assert.True(moved["_t"].IsDateTime);
 
+            var logDb = new FileInfo(Path.Combine(Configuration.ConfigurationPath, "State", "Log.db"));
+            var fullLength = logDb.Length;
             new LiteDbLogPurger(5, new FileJugglerLogger(new LoggerConfiguration().CreateLogger())).Start();
-            WaitUntil(() => LogDatabase.Execute(true, db => db.GetCollection("log").Count()) == 1);
-            Assert.Equal("Moved \"a.txt\"", LogDatabase.Execute(true, db => db.GetCollection("log").FindAll().Single()["_m"].AsString));
+            WaitUntil(() => { logDb.Refresh(); return logDb.Exists && logDb.Length < fullLength / 2; });
+            LogDatabase.Execute(true, db =>
+            {
+                Assert.Equal(moved, db.GetCollection("log").FindAll().Single());
+                Assert.Equal(LogConfiguration.LogDbIndexVersion, db.UserVersion);
+                Assert.Equal(LogConfiguration.IndexedFields.Count() + 1, db.GetCollection("$indexes").Count());
+            });
+            Assert.Equal(new[] { logDb.FullName }, Directory.GetFiles(logDb.DirectoryName, "Log*"));
         }
 
         [Fact]

@@ -24,6 +24,33 @@ namespace FileJugglerCore.State.LiteDb
             this.logStream = logStream;
         }
 
+        /// <summary>
+        /// Rewrites the file without the space of deleted documents. LiteDB's own Rebuild works only
+        /// on a database it opened by file name, so every collection, with its indexes, and the user
+        /// version are copied into a new file that then takes the old one's place.
+        /// </summary>
+        public static void Rebuild(string filePath)
+        {
+            var rebuiltPath = filePath + ".rebuild";
+            using (var source = new LiteDbFile(filePath))
+            using (var target = new LiteDbFile(rebuiltPath))
+            {
+                foreach (var name in source.GetCollectionNames())
+                {
+                    var collection = target.GetCollection(name);
+                    foreach (var index in source.GetCollection("$indexes").Find(Query.EQ("collection", name)))
+                    {
+                        if (index["name"] != "_id")
+                            collection.EnsureIndex(index["name"], BsonExpression.Create(index["expression"]), index["unique"]);
+                    }
+                    collection.Insert(source.GetCollection(name).FindAll());
+                }
+                target.UserVersion = source.UserVersion;
+            }
+            File.Delete(filePath);
+            File.Move(rebuiltPath, filePath);
+        }
+
         private static FileStream Open(string filePath)
         {
             return new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
