@@ -324,6 +324,8 @@ namespace FileJugglerCore
             }
 
             rule.State.AddProcessedFile(fileInformation.OriginalFullName, length, created, modified);
+            if (fileInformation.FullName != fileInformation.OriginalFullName && File.Exists(fileInformation.FullName))
+                rule.State.AddResultFile(fileInformation.FullName, File.GetLastWriteTime(fileInformation.FullName));
             rule.Status.FileProcessed(length);
             controllerState.Incentives.FilesProcessed++;
             controllerState.Incentives.LastFileProcessed = DateTime.Now;

@@ -27,6 +27,7 @@ namespace FileJugglerCore
         {
             variables = builtInVariables.Concat(userVariables).GroupBy(v => v.Id).ToDictionary(g => g.Key, g => g.Last());
             FileInfo = new FileInfo(fullName);
+            FileInfo.Refresh();
         }
 
         public FileInfo FileInfo { get; private set; }
@@ -56,6 +57,8 @@ namespace FileJugglerCore
 
         /// <summary>
         /// Called by an action that moved the file; what was read about the old path is dropped.
+        /// The history item takes the old path's times and length as read when it was set, since
+        /// the file is no longer there.
         /// </summary>
         public void UpdateFileInfo(string newFullName)
         {
@@ -68,6 +71,7 @@ namespace FileJugglerCore
                 Length = Length
             });
             FileInfo = new FileInfo(newFullName);
+            FileInfo.Refresh();
             variablesWithContent.Clear();
             fileContentsRead = false;
         }

@@ -6,8 +6,10 @@ using FileJugglerCore.Actions;
 using FileJugglerCore.Conditions;
 using FileJugglerCore.Log;
 using FileJugglerCore.State.LiteDb.Controller;
+using FileJugglerCore.State.LiteDb.Rules;
 using FileJugglerCore.Variables.Dates;
 using FileJugglerCore.Variables.FileContents;
+using FileJugglerCore.Variables.FileNameAndPath;
 using Xunit;
 
 namespace FileJugglerCore.Tests
@@ -92,6 +94,52 @@ namespace FileJugglerCore.Tests
             Assert.Equal("line two", File.ReadAllText(Path.Combine(note, "second.txt")));
             Assert.Equal(new[] { "scan", "bill" }, File.ReadAllLines(Path.Combine(note, "tags.txt")));
             Assert.Contains("<div>line two</div>", File.ReadAllText(Path.Combine(note, "note.enml")));
+        }
+
+        [Fact]
+        public void ActionsAfterAMoveRunOnTheMovedFileAndItIsRecorded()
+        {
+            var watch = Directory.CreateDirectory(Path.Combine(Work, "in")).FullName;
+            WriteFile("in/a.txt", "a");
+            var rule = NewRule(watch, new AllFiles(), new MoveFile { TargetDirectory = Path.Combine(Work, "out") }, new RenameFile { To = "renamed" }, new CopyFile { TargetDirectory = Path.Combine(Work, "copies") });
+            SaveConfiguration(rule);
+
+            using (new RunningController())
+                WaitUntil(() => File.Exists(Path.Combine(Work, "copies", "renamed.txt")));
+            Assert.True(File.Exists(Path.Combine(Work, "out", "renamed.txt")));
+            Assert.Empty(Directory.GetFiles(Configuration.ConfigurationPath, "exception-*"));
+            using (var state = new CachedLiteDbRuleState(rule.RuleId))
+                Assert.Equal(1, state.ProcessedFileCount());
+        }
+
+        [Fact]
+        public void FileRenamedInPlaceIsRenamedOnceUntilModified()
+        {
+            var watch = Directory.CreateDirectory(Path.Combine(Work, "in")).FullName;
+            WriteFile("in/a.txt", "a");
+            WriteFile("in/b.txt", "b");
+            var rule = NewRule(watch, new AllFiles(), new RenameFile { To = "x |" + new FileNameVariable().Id + "|" });
+            SaveConfiguration(rule);
+            string[] Names() => Directory.GetFiles(watch).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+
+            using (new RunningController())
+            {
+                WaitUntil(() => Names().SequenceEqual(new[] { "x a.txt", "x b.txt" }));
+                Thread.Sleep(1500);
+            }
+            Assert.Equal(new[] { "x a.txt", "x b.txt" }, Names());
+            using (var state = new CachedLiteDbRuleState(rule.RuleId))
+                Assert.Equal(2, state.ProcessedFileCount());
+
+            using (new RunningController())
+            {
+                Thread.Sleep(1500);
+                Assert.Equal(new[] { "x a.txt", "x b.txt" }, Names());
+                File.AppendAllText(Path.Combine(watch, "x a.txt"), "changed");
+                WaitUntil(() => Names().SequenceEqual(new[] { "x b.txt", "x x a.txt" }));
+                Thread.Sleep(1500);
+            }
+            Assert.Equal(new[] { "x b.txt", "x x a.txt" }, Names());
         }
 
         [Fact]

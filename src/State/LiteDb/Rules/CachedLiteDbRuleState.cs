@@ -41,6 +41,12 @@ namespace FileJugglerCore.State.LiteDb.Rules
             processedAnswers.Clear();
         }
 
+        public void AddResultFile(string path, DateTime modified)
+        {
+            state.AddResultIgnoreFile(path, modified);
+            processedAnswers.Clear();
+        }
+
         public void AddEvaluatedFile(string path, DateTime created, DateTime modified)
         {
             state.AddEvaluatedIgnoreFile(path, created, modified);

@@ -25,6 +25,14 @@ namespace FileJugglerCore.State.LiteDb.Rules
     {
     }
 
+    /// <summary>
+    /// A file that a processed file became (renamed, moved or a followed copy); it is skipped like
+    /// the processed file but not counted again.
+    /// </summary>
+    public class ResultIgnoreFile : IgnoreFile
+    {
+    }
+
     public class LiteDbRuleState : IRuleState, IDisposable
     {
         private readonly LiteDatabase database;
@@ -54,6 +62,8 @@ namespace FileJugglerCore.State.LiteDb.Rules
 
                 var evaluatedIgnoreFiles = database.GetCollection<EvaluatedIgnoreFile>();
                 evaluatedIgnoreFiles.EnsureIndex(x => x.FilePath, false);
+
+                database.GetCollection<ResultIgnoreFile>().EnsureIndex(x => x.FilePath, false);
             }
             finally
             {
@@ -81,6 +91,15 @@ namespace FileJugglerCore.State.LiteDb.Rules
                 FilePath = path,
                 ModifiedTicks = modified.Ticks,
                 ProcessedBytes = bytes
+            });
+        }
+
+        public void AddResultIgnoreFile(string path, DateTime modified)
+        {
+            AddIgnoreFile(new ResultIgnoreFile
+            {
+                FilePath = path,
+                ModifiedTicks = modified.Ticks
             });
         }
 
@@ -167,7 +186,7 @@ namespace FileJugglerCore.State.LiteDb.Rules
 
         public bool ShouldIgnoreFile(RuleFileInformation fileInformation)
         {
-            return ShouldIgnoreFile<ProcessedIgnoreFile>(fileInformation);
+            return ShouldIgnoreFile<ProcessedIgnoreFile>(fileInformation) || ShouldIgnoreFile<ResultIgnoreFile>(fileInformation);
         }
 
         /// <summary>
@@ -256,6 +275,7 @@ namespace FileJugglerCore.State.LiteDb.Rules
             {
                 dbLock.EnterWriteLock();
                 database.GetCollection<ProcessedIgnoreFile>().DeleteAll();
+                database.GetCollection<ResultIgnoreFile>().DeleteAll();
             }
             finally
             {
