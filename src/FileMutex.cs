@@ -52,6 +52,7 @@ namespace FileJugglerCore
 				// Release happens only after acquisition succeeded, since a failed wait throws
 				// before this block.
 				mutex?.ReleaseMutex();
+				mutex?.Dispose();
 			}
 		}
 	}

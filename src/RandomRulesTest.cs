@@ -75,9 +75,8 @@ namespace FileJugglerCore
 
                 if (folders.Count > 0)
                 {
-                    // The upper bound of Random.Next is exclusive, so the last folder in the list
-                    // is never picked; with one folder, Next(0, 0) returns 0.
-                    string newFolderPath = folders[random.Next(0, folders.Count - 1)];
+                    // The upper bound of Random.Next is exclusive, so every folder can be picked.
+                    string newFolderPath = folders[random.Next(0, folders.Count)];
                     IterateFolder(newFolderPath);
                 }
                 else

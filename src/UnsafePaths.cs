@@ -99,10 +99,7 @@ namespace FileJugglerCore
                 }
                 catch
                 {
-                    // If the attributes cannot be read, the file is reported as safe and the path
-                    // lists are not consulted.
-                    errorMessage = "";
-                    return true;
+                    // If the attributes cannot be read, the path lists below still decide.
                 }
             }
 

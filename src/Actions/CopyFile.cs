@@ -14,7 +14,7 @@ namespace FileJugglerCore.Actions
 
         protected override ActionStatus RunInternal()
         {
-            using (Logger.SetStatus(string.Format("Copying {0} to {1}", TargetFile, TargetDirectory)))
+            using (Logger.SetStatus(string.Format("Copying {0} to {1}", FileInformation.FullName, TargetDirectory)))
             {
                 var result = base.RunInternal();
                 if (result != ActionStatus.Success)

@@ -102,11 +102,11 @@ namespace FileJugglerCore.Actions {
 
 	  if (!string.IsNullOrWhiteSpace(Tags)) {
 		note.TagNames = new List<string>();
-		// Tags are comma-separated and trimmed. Empty entries, such as from "a,,b", are still
-		// added.
+		// Tags are comma-separated and trimmed. Empty entries, such as from "a,,b", are left out.
 		string[] tagsInList = Tags.Split(',');
 		foreach (string tag in tagsInList) {
-		  note.TagNames.Add(tag.Trim());
+		  if (!string.IsNullOrWhiteSpace(tag))
+			note.TagNames.Add(tag.Trim());
 		}
 	  }
 

@@ -171,12 +171,13 @@ namespace FileJugglerCore.Actions
 
         private string CreateDirectory()
         {
-            var dirPath = Path.Combine(Path.GetDirectoryName(ExtractFile), Path.GetFileNameWithoutExtension(ExtractFile));
+            var basePath = Path.Combine(Path.GetDirectoryName(ExtractFile), Path.GetFileNameWithoutExtension(ExtractFile));
+            var dirPath = basePath;
 
             int i = 2;
             while(File.Exists(dirPath))
             {
-                dirPath = dirPath + " " + i;
+                dirPath = basePath + " " + i;
                 i++;
             }
 
@@ -194,7 +195,7 @@ namespace FileJugglerCore.Actions
         {
             var dirPath = CreateDirectory();
 
-            using (var archive = SharpCompress.Archives.ArchiveFactory.OpenArchive(FileInformation.FullName))
+            using (var archive = SharpCompress.Archives.ArchiveFactory.OpenArchive(ExtractFile))
             {
                 archive.WriteToDirectory(dirPath, new SharpCompress.Common.ExtractionOptions
                 {

@@ -54,6 +54,7 @@ namespace FileJugglerCore.Actions
                     {
                         case TargetFileExistsHandling.Rename:
                             targetFile = FileJugglerCore.FileSystem.PathHelper.GetSafeFilename(targetFile);
+                            filename = Path.GetFileName(targetFile);
                             break;
                         case TargetFileExistsHandling.Overwrite:
                             overWrite = true;

@@ -27,7 +27,18 @@ namespace FileJugglerCore.Actions
             Logger.Debug("Running command: {command}", workingCommand);
             SourceRule.Status.BeginAction("Running command: " + workingCommand);
 
-            var processStartInfo = new ProcessStartInfo("cmd.exe", " /C \"" + workingCommand + "\"");
+            // The variables' content reaches the command through environment variables, read with
+            // delayed expansion (!name!) after the command line is parsed, so a file name can't
+            // add commands to it.
+            var processStartInfo = new ProcessStartInfo("cmd.exe");
+            var shellCommand = command;
+            foreach (var variableId in VariableHandler.ParseVariablesInString(command))
+            {
+                var name = "FILEJUGGLER_" + variableId.ToString("N");
+                processStartInfo.EnvironmentVariables[name] = FileInformation.GetVariableWithContent(variableId).Content ?? "";
+                shellCommand = shellCommand.Replace("|" + variableId + "|", "!" + name + "!");
+            }
+            processStartInfo.Arguments = " /V:ON /C \"" + shellCommand + "\"";
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.RedirectStandardOutput = true;
@@ -42,8 +53,9 @@ namespace FileJugglerCore.Actions
             {
                 success = process.Start();
             }
-            catch 
+            catch (Exception e)
             {
+                Logger.Error(e, "Could not start command: {command}", workingCommand);
                 success = false;
             }
 
@@ -66,9 +78,12 @@ namespace FileJugglerCore.Actions
                     Logger.Information("Ran command: {command}", workingCommand);
                     return ActionStatus.Success;
                 }
-            }
 
-            Logger.Error("Command exited with exit code {exitCode}: {command}", process.ExitCode, workingCommand);
+                Logger.Error("Command exited with exit code {exitCode}: {command}", process.ExitCode, workingCommand);
+            }
+            else
+                SourceRule.Status.EndAction();
+
             return ActionStatus.Fail;
         }
 
@@ -121,6 +136,7 @@ namespace FileJugglerCore.Actions
                 catch
                 {
                     //yield doesnt support proper catch
+                    line = null;
                 }
             }
         }

@@ -85,8 +85,8 @@ namespace FileJugglerCore.FileSystem
 
             try
             {
-                DirectorySecurity ds = Directory.GetAccessControl(folderPath);
-                return true;
+                using (File.Create(Path.Combine(folderPath, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose))
+                    return true;
             }
             catch
             {

@@ -18,6 +18,9 @@ namespace FileJugglerCore.FileSystem
             // Remove illegal characters
             foreach (var c in Path.GetInvalidFileNameChars())
             {
+                // Line breaks and tabs become spaces below
+                if (c == '\r' || c == '\n' || c == '\t')
+                    continue;
                 safeFileName = safeFileName.Replace(c, '|');
             }
             safeFileName = safeFileName.Replace("|", "");
@@ -53,7 +56,7 @@ namespace FileJugglerCore.FileSystem
                 foreach (var c in Path.GetInvalidFileNameChars())
                 {
                     //Ignore the Slashes, they are fine...
-                    if (c == Path.DirectorySeparatorChar)
+                    if (c == Path.DirectorySeparatorChar || c == Path.AltDirectorySeparatorChar)
                         continue;
                     result = result.Replace(c.ToString(), "");
                 }

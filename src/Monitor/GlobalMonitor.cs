@@ -57,8 +57,7 @@ namespace FileJugglerCore.Monitor {
             ruleStorage.EnabledRuleAdded += EnabledRuleAdded;
             ruleStorage.EnabledRuleRemoved += EnabledRuleRemoved;
 			Thread thread = new Thread(Run);
-            // Only the UI culture is set; formatting that follows CurrentCulture is not affected.
-            thread.CurrentUICulture = new CultureInfo("en-US"); // Prevents not homogeneous decimal separator
+            thread.CurrentCulture = thread.CurrentUICulture = new CultureInfo("en-US"); // Prevents not homogeneous decimal separator
             thread.IsBackground = true;
 			thread.Priority = ThreadPriority.Lowest;
 			thread.Start();
@@ -104,9 +103,12 @@ namespace FileJugglerCore.Monitor {
             // Events that arrive within this window are handled in the same batch.
             Thread.Sleep(100); // Let all rules propagate their changes first
 
-            // A full reset rebuilds everything and ignores the queues, which keep their items for
-            // the next pass.
+            // A full reset rebuilds everything from the enabled rules, so the queued changes are
+            // dropped first.
             if (ruleReset) {
+                while (removedRules.TryDequeue(out _)) { }
+                while (addedRules.TryDequeue(out _)) { }
+                while (ruleChanges.TryDequeue(out _)) { }
                 RemoveAllWatchdirectories();
                 AddAllWatchdirectories(ruleStorage.EnabledRules);
                 ruleReset = false;
@@ -147,14 +149,14 @@ namespace FileJugglerCore.Monitor {
 				foreach (Rule rule in rules) {
 					Console.WriteLine("Removing FileSystemMonitors for " + rule);
 					monitor.RemoveSubscribedRule(rule);
-					// RuleDisabled fires once per monitor for each rule, so a single rule can
-					// raise it several times.
-					RuleDisabled?.Invoke(this, rule);
 				}
 				if (!monitor.HasSubscribedRules) {
 					monitor.Stop();
 					fileSystemMonitors.RemoveAt(i);
 				}
+			}
+			foreach (Rule rule in rules) {
+				RuleDisabled?.Invoke(this, rule);
 			}
 		}
 

@@ -97,7 +97,8 @@ namespace FileJugglerCore.Tests
 
             Run(NameIs("song"), new SortInFolders { TargetDirectory = sorted, SortType = SortType.ByFileType }, () => File.Exists(Path.Combine(sorted, "Audio", "song.mp3")));
             Run(NameIs("memo"), new SortInFolders { TargetDirectory = sorted, SortType = SortType.ByMonth }, () => File.Exists(Path.Combine(sorted, month, "memo.txt")));
-            Run(NameIs("photo"), new SortInFolders { SortType = SortType.ByDay }, () => File.Exists(Path.Combine(Watch, "2021 3 5", "photo.jpg")));
+            File.SetLastWriteTime(WriteFile("watch/sub/photo.jpg", "x"), modified);
+            Run(NameIs("photo"), new SortInFolders { SortType = SortType.ByDay }, () => File.Exists(Path.Combine(Watch, "2021 3 5", "photo.jpg")) && File.Exists(Path.Combine(Watch, "sub", "2021 3 5", "photo.jpg")), true);
         }
 
         [Fact]
@@ -147,6 +148,20 @@ namespace FileJugglerCore.Tests
             Run(NameIs("input"), new RunCommand { Command = "echo handled |" + FileName + "|" }, () => Logged("handled input"));
             WriteFile("watch/fail.txt", "x");
             Run(NameIs("fail"), new RunCommand { Command = "exit 3" }, () => Logged("Command exited with exit code 3"));
+            WriteFile("watch/Tom & Jerry.txt", "x");
+            Run(NameIs("Tom & Jerry"), new RunCommand { Command = "echo handled |" + FileName + "|" }, () => Logged("Ran command: \"echo handled Tom & Jerry\""));
+
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", "/nowhere");
+            try
+            {
+                WriteFile("watch/nocmd.txt", "x");
+                Run(NameIs("nocmd"), new RunCommand { Command = "exit 0" }, () => Logged("Could not start command"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         [Fact]

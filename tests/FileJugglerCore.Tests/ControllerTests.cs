@@ -73,7 +73,7 @@ namespace FileJugglerCore.Tests
         {
             var watch = Directory.CreateDirectory(Path.Combine(Work, "notes")).FullName;
             var notebook = Directory.CreateDirectory(Path.Combine(TestEnvironment.Root, "evernote", "Work-" + Guid.NewGuid())).FullName;
-            SaveConfiguration(NewRule(watch, new AllFiles(), new CreateEvernote { NotebookGuid = Path.GetFileName(notebook), Tags = "scan, bill" }));
+            SaveConfiguration(NewRule(watch, new AllFiles(), new CreateEvernote { NotebookGuid = Path.GetFileName(notebook), Tags = "scan,, bill," }));
             var first = WriteFile("notes/first.txt", "line one");
 
             using (new RunningController())
