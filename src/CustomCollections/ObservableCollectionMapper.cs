@@ -68,7 +68,7 @@ namespace FileJugglerCore.CustomCollections
                 if (e.NewStartingIndex > -1)
                 {
                     var copy = ConvertInternal(newItem);
-                    if (copy != null) target.Insert(e.NewStartingIndex, copy);
+                    if (copy != null) target.Insert(TargetIndex(e.NewStartingIndex), copy);
                 }
                 else
                 {
@@ -88,7 +88,7 @@ namespace FileJugglerCore.CustomCollections
             // The item is converted only to see whether it was mapped. An item that converts to
             // null was never added, so nothing is removed.
             var copy = ConvertInternal((TSource)e.OldItems[0]);
-            if (copy != null) target.RemoveAt(e.OldStartingIndex);
+            if (copy != null) target.RemoveAt(TargetIndex(e.OldStartingIndex));
         }
 
         public void Replace(NotifyCollectionChangedEventArgs e)
@@ -104,8 +104,25 @@ namespace FileJugglerCore.CustomCollections
             }
 
             var copy = ConvertInternal((TSource)e.OldItems[0]);
-            if (copy != null) target.RemoveAt(e.OldStartingIndex);
-            if (copy != null) target.Insert(e.NewStartingIndex, ConvertInternal((TSource)e.NewItems[0]));
+            // After a move to a lower index the moved item stands before its old place in source.
+            var oldIndex = e.NewStartingIndex < e.OldStartingIndex ? TargetIndex(e.OldStartingIndex + 1) - (copy != null ? 1 : 0) : TargetIndex(e.OldStartingIndex);
+            if (copy != null) target.RemoveAt(oldIndex);
+            var newCopy = ConvertInternal((TSource)e.NewItems[0]);
+            if (newCopy != null) target.Insert(TargetIndex(e.NewStartingIndex), newCopy);
+        }
+
+        /// <summary>
+        /// The index in target of the source item at sourceIndex: the source items before it that
+        /// convert to null are not in target.
+        /// </summary>
+        private int TargetIndex(int sourceIndex)
+        {
+            var targetIndex = 0;
+            for (var i = 0; i < sourceIndex; i++)
+            {
+                if (ConvertInternal(source[i]) != null) targetIndex++;
+            }
+            return targetIndex;
         }
 
         /// <summary>

@@ -121,7 +121,8 @@ namespace FileJugglerCore.ExceptionReporting
         }
 
         /// <summary>
-        /// Failures are swallowed, so FilePath may already be set when nothing was written.
+        /// Failures are swallowed, so FilePath may already be set when nothing was written;
+        /// SavedLocal is set only once the file is written.
         /// </summary>
         public void SaveFile()
         {
@@ -136,6 +137,7 @@ namespace FileJugglerCore.ExceptionReporting
                 data += ExceptionString;
                 // Overwrites an existing file.
                 File.WriteAllText(FilePath, data);
+                SavedLocal = true;
             }
             catch
             {

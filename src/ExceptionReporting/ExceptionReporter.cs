@@ -101,7 +101,6 @@ namespace FileJugglerCore.ExceptionReporting
             try
             {
                 report.SaveFile();
-                report.SavedLocal = true;
             }
             catch
             {

@@ -10,9 +10,10 @@ namespace FileJugglerCore.ExceptionReporting
         /// </summary>
         public void SetValue(bool enabled)
         {
-            RegistryKey garlera = Registry.CurrentUser.OpenSubKey(@"Software", true).CreateSubKey(@"Garlera");
-            RegistryKey fileJuggler = garlera.CreateSubKey(@"File Juggler 3");
-            fileJuggler.SetValue(KeyName, enabled);
+            using (RegistryKey software = Registry.CurrentUser.OpenSubKey(@"Software", true))
+            using (RegistryKey garlera = software.CreateSubKey(@"Garlera"))
+            using (RegistryKey fileJuggler = garlera.CreateSubKey(@"File Juggler 3"))
+                fileJuggler.SetValue(KeyName, enabled);
         }
 
         public bool GetValue()
@@ -21,9 +22,14 @@ namespace FileJugglerCore.ExceptionReporting
             {
                 // A missing key yields null, and the resulting exception returns false. Only the
                 // exact string "True" counts as consent.
-                var val = Registry.CurrentUser.OpenSubKey(@"Software").OpenSubKey(@"Garlera").OpenSubKey(@"File Juggler 3").GetValue(KeyName, "").ToString();
+                using (var software = Registry.CurrentUser.OpenSubKey(@"Software"))
+                using (var garlera = software.OpenSubKey(@"Garlera"))
+                using (var fileJuggler = garlera.OpenSubKey(@"File Juggler 3"))
+                {
+                    var val = fileJuggler.GetValue(KeyName, "").ToString();
 
-                return val == "True" ? true : false;
+                    return val == "True" ? true : false;
+                }
             }
             catch
             {
@@ -38,8 +44,10 @@ namespace FileJugglerCore.ExceptionReporting
         {
             try
             {
-                var val = Registry.CurrentUser.OpenSubKey(@"Software").OpenSubKey(@"Garlera").OpenSubKey(@"File Juggler 3").GetValue(KeyName);
-                return val != null;
+                using (var software = Registry.CurrentUser.OpenSubKey(@"Software"))
+                using (var garlera = software.OpenSubKey(@"Garlera"))
+                using (var fileJuggler = garlera.OpenSubKey(@"File Juggler 3"))
+                    return fileJuggler.GetValue(KeyName) != null;
             }
             catch
             {

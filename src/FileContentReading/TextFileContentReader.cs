@@ -58,7 +58,8 @@ namespace FileJugglerCore.FileContentReading
             var encoding = new UTF8Encoding(true, true);
             try
             {
-                return encoding.GetString(bytes);
+                // A byte order mark is no part of the text.
+                return encoding.GetString(bytes).TrimStart('\uFEFF');
             }
             catch (DecoderFallbackException)
             {

@@ -69,6 +69,16 @@ namespace FileJugglerCore.Tests
             Assert.Equal("Annual report", Content(pdf, new PdfTitleVariable()));
             Assert.Equal("Ada", Content(pdf, new PdfAuthorVariable()));
             Assert.Null(Content(song, new PdfTitleVariable()));
+
+            // One variable read for one file, then for another that has no such property.
+            var title = new TitleAudioVariable();
+            title.GetContent(FileInformation(song));
+            title.GetContent(FileInformation(pdf));
+            Assert.False(title.HasContent);
+            var pdfTitle = new PdfTitleVariable();
+            pdfTitle.GetContent(FileInformation(pdf));
+            pdfTitle.GetContent(FileInformation(song));
+            Assert.False(pdfTitle.HasContent);
         }
 
         [Fact]
@@ -102,6 +112,10 @@ namespace FileJugglerCore.Tests
             Assert.Equal("ACME Corp", Content(path, dictionary, dictionary));
             Assert.Equal("2021-03-25", Content(path, date, date));
             Assert.Equal(new DateTime(2021, 3, 25), ((IDateVariable)FileInformation(path, date).GetVariableWithContent(date.Id)).Date);
+            date.ExtractFromText("paid 25/03/99");
+            Assert.Equal(new DateTime(1999, 3, 25), date.Date);
+            date.ExtractFromText("due 5 March 21");
+            Assert.Equal(new DateTime(2021, 3, 5), date.Date);
 
             var missing = new FileContentsRegexVariable { Id = Guid.NewGuid(), RegularExpression = "nowhere" };
             Assert.Null(Content(path, missing, missing));

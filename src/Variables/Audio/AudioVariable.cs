@@ -32,11 +32,11 @@ namespace FileJugglerCore.Variables.Audio
 
         /// <summary>
         /// The cache is checked first so the file is not parsed again. The read time is stored with
-        /// the cached tag. On any read failure hasTag is set to false, and for an unsupported
-        /// extension hasTag keeps its value from the last call.
+        /// the cached tag. On any read failure and for an unsupported extension hasTag is false.
         /// </summary>
         private void GetTag(RuleFileInformation ruleFileInformation)
         {
+            this.hasTag = false;
             var cache = new FileInformationCache<TagLib.Tag>(ruleFileInformation.FileInfo, "AudioTag");
             if (cache.HasCachedItem == true)
             {

@@ -236,7 +236,7 @@ namespace FileJugglerCore.Variables.FileContents
                 {
                     commaSeparatedMonths += "|";
                 }
-                commaSeparatedMonths += monthAndIndex.Key;
+                commaSeparatedMonths += Regex.Escape(monthAndIndex.Key);
             }
 
             // The month names come first so they are tried before the numbers. The number
@@ -336,6 +336,7 @@ namespace FileJugglerCore.Variables.FileContents
                     if (exctractedNumbers[numeral] == monthFromName.Value)
                     {
                         exctractedNumbers.RemoveAt(numeral);
+                        break;
                     }
                 }
             }
@@ -359,7 +360,8 @@ namespace FileJugglerCore.Variables.FileContents
             {
                 for (int numeral = 0; numeral < exctractedNumbers.Count; numeral++)
                 {
-                    if (exctractedNumbers[numeral] > 12 && exctractedNumbers[numeral] <= 31)
+                    // With a month name the first number that fits is the day, as in "5 March 21".
+                    if ((monthFromName != null || exctractedNumbers[numeral] > 12) && exctractedNumbers[numeral] <= 31)
                     {
                         day = exctractedNumbers[numeral];
                         exctractedNumbers.RemoveAt(numeral);
@@ -384,6 +386,12 @@ namespace FileJugglerCore.Variables.FileContents
                 {
                     month = exctractedNumbers[0];
                 }
+            }
+
+            // A two-digit year is read as the culture's calendar reads it, so 99 becomes 1999.
+            if (year < 100)
+            {
+                year = cultureInfo.Calendar.ToFourDigitYear(year.Value);
             }
 
             // A combination that is not a real date, such as 31 February, makes the DateTime

@@ -205,10 +205,10 @@ namespace FileJugglerCore.Variables.PDF
 
         protected override bool GetContentProtected(RuleFileInformation ruleFileInformation)
         {
-            // Content is not cleared when there is no PdfInfo, so a value from a previous file can
-            // remain and the call still reports success.
+            // Content is cleared first, so a file without PdfInfo has no content.
             GetPdfInfo(ruleFileInformation.FileInfo);
 
+            Content = null;
             if (hasPdfInfo)
             {
                 Content = GetPdfContent(pdfInfo);

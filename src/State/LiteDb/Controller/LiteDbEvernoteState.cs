@@ -33,6 +33,7 @@ namespace FileJugglerCore.State.LiteDb.Controller
         private void NotebooksUpdated()
         {
             NotebookCount = 0;
+            DefaultNoteBookGuid = null;
             foreach (var notebookIdentifier in notebooks)
             {
                 if (notebookIdentifier.Default)
