@@ -29,7 +29,8 @@ namespace FileJugglerCore.Actions
 
             // The variables' content reaches the command through environment variables, read with
             // delayed expansion (!name!) after the command line is parsed, so a file name can't
-            // add commands to it.
+            // add commands to it. A command without variables runs without delayed expansion, so
+            // its own '!' stay.
             var processStartInfo = new ProcessStartInfo("cmd.exe");
             var shellCommand = command;
             foreach (var variableId in VariableHandler.ParseVariablesInString(command))
@@ -38,7 +39,7 @@ namespace FileJugglerCore.Actions
                 processStartInfo.EnvironmentVariables[name] = FileInformation.GetVariableWithContent(variableId).Content ?? "";
                 shellCommand = shellCommand.Replace("|" + variableId + "|", "!" + name + "!");
             }
-            processStartInfo.Arguments = " /V:ON /C \"" + shellCommand + "\"";
+            processStartInfo.Arguments = (shellCommand == command ? " /C \"" : " /V:ON /C \"") + shellCommand + "\"";
             processStartInfo.UseShellExecute = false;
             processStartInfo.CreateNoWindow = true;
             processStartInfo.RedirectStandardOutput = true;
