@@ -59,11 +59,11 @@ namespace FileJugglerCore.Monitor {
                     Status = FileSystemMonitorStatus.DirectoryDoesntExist;
                     return;
                 }
-                // Deleted is never subscribed, so the "deleted" branch in the handler is not
-                // reached from here.
                 // A watcher left from an earlier start (after an error, or a folder that came back)
                 // is released before its replacement is made.
                 fileSystemWatcher?.Dispose();
+                // Deleted is never subscribed, so the "deleted" branch in the handler is not
+                // reached from here.
                 fileSystemWatcher = new FileSystemWatcher(WatchDirectory.Path);
                 fileSystemWatcher.IncludeSubdirectories = WatchDirectory.WatchSubDirs;
                 fileSystemWatcher.Renamed += FileSystemWatcherChanged;

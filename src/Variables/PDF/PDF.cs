@@ -205,9 +205,9 @@ namespace FileJugglerCore.Variables.PDF
 
         protected override bool GetContentProtected(RuleFileInformation ruleFileInformation)
         {
-            // Content is cleared first, so a file without PdfInfo has no content.
             GetPdfInfo(ruleFileInformation.FileInfo);
 
+            // Cleared first, so a file without PdfInfo has no content.
             Content = null;
             if (hasPdfInfo)
             {
