@@ -57,9 +57,7 @@ namespace FileJugglerCore.Actions
                 }
             }
             
-            var returnStatus = RunInternal();
-
-            return returnStatus;
+            return RunInternal();
         }
 
         protected void DeleteFolderIfEmpty(String directoryPath)

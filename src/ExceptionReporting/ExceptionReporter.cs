@@ -144,9 +144,7 @@ namespace FileJugglerCore.ExceptionReporting
             get
             {
                 // Reads the registry on every access.
-                var setting = new ExceptionReportingConsentRegistrySetting();
-                return setting.GetValue();
-
+                return new ExceptionReportingConsentRegistrySetting().GetValue();
             }
         }
     }

@@ -28,7 +28,7 @@ namespace FileJugglerCore.ExceptionReporting
                 {
                     var val = fileJuggler.GetValue(KeyName, "").ToString();
 
-                    return val == "True" ? true : false;
+                    return val == "True";
                 }
             }
             catch

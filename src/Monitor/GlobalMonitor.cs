@@ -160,13 +160,10 @@ namespace FileJugglerCore.Monitor {
 			}
 		}
 
-		/// <summary>
-		/// The foreach casts every monitor to FileSystemEventMonitor.
-		/// </summary>
 		private void RemoveAllWatchdirectories()
 		{
 			// First remove all
-            foreach (FileSystemEventMonitor monitor in fileSystemMonitors) {
+            foreach (FileSystemMonitorBase monitor in fileSystemMonitors) {
                 monitor.Stop();
             }
 

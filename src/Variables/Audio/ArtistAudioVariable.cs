@@ -34,8 +34,7 @@ namespace FileJugglerCore.Variables.Audio
 
         public override object Clone()
         {
-            var clone = (Variable)this.MemberwiseClone();
-            return clone;
+            return MemberwiseClone();
         }
     }
 }

@@ -39,8 +39,7 @@ namespace FileJugglerCore.Variables.Audio
 
         public override object Clone()
         {
-            var clone = (Variable)this.MemberwiseClone();
-            return clone;
+            return MemberwiseClone();
         }
     }
 }

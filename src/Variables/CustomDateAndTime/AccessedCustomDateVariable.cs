@@ -21,8 +21,7 @@ namespace FileJugglerCore.Variables.CustomDateAndTime
         /// </summary>
         public override object Clone()
         {
-            var clone = DeepClone();
-            return clone;
+            return DeepClone();
         }
     }
 }

@@ -22,8 +22,7 @@ namespace FileJugglerCore.Variables.CustomDateAndTime
         /// </summary>
         public override object Clone()
         {
-            var clone = DeepClone();
-            return clone;
+            return DeepClone();
         }
     }
 }

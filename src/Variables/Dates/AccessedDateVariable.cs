@@ -37,8 +37,7 @@ namespace FileJugglerCore.Variables.Dates
 
         public override object Clone()
         {
-            var clone = (Variable) this.MemberwiseClone();
-            return clone;
+            return MemberwiseClone();
         }
     }
 }

@@ -35,8 +35,7 @@ namespace FileJugglerCore.Variables.Dates
 
         public override object Clone()
         {
-            var clone = (Variable)this.MemberwiseClone();
-            return clone;
+            return MemberwiseClone();
         }
     }
 }

@@ -400,8 +400,7 @@ namespace FileJugglerCore.Variables.FileContents
             {
                 try
                 {
-                    var date = new DateTime(year.Value, month.Value, day.Value);
-                    return date;
+                    return new DateTime(year.Value, month.Value, day.Value);
                 }
                 catch { }
             }

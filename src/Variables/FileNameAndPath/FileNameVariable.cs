@@ -32,7 +32,7 @@ namespace FileJugglerCore.Variables.FileNameAndPath
 
         public override object Clone()
         {
-            return (Variable)MemberwiseClone();
+            return MemberwiseClone();
         }
     }
 }

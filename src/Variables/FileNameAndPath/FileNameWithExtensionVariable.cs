@@ -33,7 +33,7 @@ namespace FileJugglerCore.Variables.FileNameAndPath
 
         public override object Clone()
         {
-            return (Variable)MemberwiseClone();
+            return MemberwiseClone();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace FileJugglerCore.Variables.FileNameAndPath
 
         public override object Clone()
         {
-            return (Variable)MemberwiseClone();
+            return MemberwiseClone();
         }
     }
 }

@@ -36,7 +36,7 @@ namespace FileJugglerCore.Variables.FileNameAndPath
 
         public override object Clone()
         {
-            return (Variable)MemberwiseClone();
+            return MemberwiseClone();
         }
     }
 }

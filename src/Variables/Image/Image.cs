@@ -33,8 +33,7 @@ namespace FileJugglerCore.Variables.Image
 
         public override object Clone()
         {
-            Variable v = (Variable)this.MemberwiseClone();
-            return v;
+            return MemberwiseClone();
         }
     }
 
@@ -64,8 +63,7 @@ namespace FileJugglerCore.Variables.Image
 
         public override object Clone()
         {
-            Variable v = (Variable)this.MemberwiseClone();
-            return v;
+            return MemberwiseClone();
         }
     }
 
@@ -95,8 +93,7 @@ namespace FileJugglerCore.Variables.Image
 
         public override object Clone()
         {
-            Variable v = (Variable)this.MemberwiseClone();
-            return v;
+            return MemberwiseClone();
         }
     }
 
@@ -133,8 +130,7 @@ namespace FileJugglerCore.Variables.Image
 
         public override object Clone()
         {
-            Variable v = (Variable)this.MemberwiseClone();
-            return v;
+            return MemberwiseClone();
         }
     }
 

@@ -39,7 +39,7 @@ namespace FileJugglerCore.Variables.Image
 
         public override object Clone()
         {
-            return (Variable)MemberwiseClone();
+            return MemberwiseClone();
         }
     }
 }
