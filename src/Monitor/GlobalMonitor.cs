@@ -230,7 +230,7 @@ namespace FileJugglerCore.Monitor {
 				if (watchDirectory.Interval == 0 && !PathHelper.IsNetworkPath(watchDirectory.Path)) {
 					fileSystemMonitor = new FileSystemEventMonitor(watchDirectory);
 				} else {
-				    fileSystemMonitor = new IntervalMontor(watchDirectory);
+				    fileSystemMonitor = new IntervalMonitor(watchDirectory);
 				}
 				// The rule is subscribed before the handlers are attached, so the first evaluation
 				// event it triggers finds no listener.

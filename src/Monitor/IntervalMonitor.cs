@@ -9,12 +9,12 @@ namespace FileJugglerCore.Monitor {
 	/// <remarks>
 	/// Used when a direcotry is mounted on a network path that does not support filesystem monitoring.
 	/// </remarks>
-	class IntervalMontor : FileSystemMonitorBase {
+	class IntervalMonitor : FileSystemMonitorBase {
 		private Timer evaluationTimer;
 		private int intervalMinutes;
 		private int minutesToNextEvaluation;
 
-		public IntervalMontor(WatchDirectory watchDirectory) : base(watchDirectory) {
+		public IntervalMonitor(WatchDirectory watchDirectory) : base(watchDirectory) {
 			intervalMinutes = watchDirectory.Interval;
             evaluationTimer = new Timer();
             // The timer ticks once a minute and counts down the remaining minutes.
