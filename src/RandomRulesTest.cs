@@ -65,9 +65,9 @@ namespace FileJugglerCore
                 // Walks backwards so RemoveAt does not shift entries still to be checked.
                 for (int i = folders.Count - 1; i >= 0; i--)
                 {
-                    string d = Path.GetFileName(folders[i]);
+                    string folderName = Path.GetFileName(folders[i]);
                     // Skips folders whose names start with "$" and folders without write access.
-                    if (d.StartsWith("$") || !folders[i].HasWriteAccessToFolder())
+                    if (folderName.StartsWith("$") || !folders[i].HasWriteAccessToFolder())
                     {
                         folders.RemoveAt(i);
                     }
@@ -90,7 +90,7 @@ namespace FileJugglerCore
         void CreateRule(string folderPath)
         {
             Console.WriteLine(folderPath);
-            Rule r = new Rule()
+            Rule rule = new Rule()
             {
                 RuleId = Guid.NewGuid(),
                 Description = "Auto Rule " + (rulesCreated + 1).ToString() + " " + folderPath,
@@ -99,7 +99,7 @@ namespace FileJugglerCore
                 Actions = new List<Actions.Action>()
             };
 
-            r.WatchDirectories.Add(new Monitor.WatchDirectory()
+            rule.WatchDirectories.Add(new Monitor.WatchDirectory()
             {
                 Path = folderPath,
                 WatchSubDirs = false
@@ -107,13 +107,13 @@ namespace FileJugglerCore
 
             // The target mirrors the source path below the drive root, e.g. c:\data\x becomes
             // d:\FJTest\data\x.
-            r.Actions.Add(new Actions.CopyFile()
+            rule.Actions.Add(new Actions.CopyFile()
             {
                 TargetDirectory = @"d:\FJTest\" + folderPath.Replace(Path.GetPathRoot(folderPath), ""),
                 MaintainSubfolderStructure = true
             });
 
-            containingGroup.Rules.Add(r);
+            containingGroup.Rules.Add(rule);
 
             rulesCreated++;
         }

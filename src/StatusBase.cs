@@ -15,20 +15,20 @@ namespace FileJugglerCore
         {
             decimal filesize = bytes;
 
-            int r = 0;
+            int unit = 0;
             // Uses a strict greater-than, so exactly 1024 bytes stays as "1024 bytes".
             while (filesize > 1024)
             {
                 filesize = filesize / 1024;
-                r++;
+                unit++;
                 // Caps at terabytes; larger sizes are shown as a large tb value.
-                if (r == 4)
+                if (unit == 4)
                 {
                     break;
                 }
             }
 
-            switch (r)
+            switch (unit)
             {
                 case 0:
                     return Math.Round(filesize).ToString() + " bytes";

@@ -104,12 +104,12 @@ namespace FileJugglerCore.Actions {
 		folderPathInZip = FileInformation.Folder.Substring(sourceDirectoryPath.Length).Trim(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 	  }
 	  string entryName = folderPathInZip + FileInformation.Name;
-	  int multiplyer = 1;
+	  int multiplier = 1;
 	  IArchiveEntry zipEntry = archive.Entries.FirstOrDefault(e => e.Key == entryName);
 	  while (zipEntry != null) {
 		if (TargetFileExists == TargetFileExistsHandling.Rename) {
-		  multiplyer++;
-		  entryName = folderPathInZip + FileInformation.FileNameWithoutExtension + "_" + multiplyer + FileInformation.Extension;
+		  multiplier++;
+		  entryName = folderPathInZip + FileInformation.FileNameWithoutExtension + "_" + multiplier + FileInformation.Extension;
 		}
 		if (TargetFileExists == TargetFileExistsHandling.Overwrite) {
 		  archive.RemoveEntry(zipEntry);

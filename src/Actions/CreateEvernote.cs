@@ -38,10 +38,10 @@ namespace FileJugglerCore.Actions {
 	  if (evernoteFileType == EvernoteFileType.TextFile) {
 		mimeType = "text/plain";
 		TextFile textFileReader = new TextFile(FileInformation.FileInfo);
-		string currentParagraph = textFileReader.ReadText(true);
+		string fileText = textFileReader.ReadText(true);
 		// Each line becomes its own div, and empty lines become a div holding a break. This HTML
 		// is appended to the note after the embedded attachment.
-		string[] paragraphs = currentParagraph.Split('\n');
+		string[] paragraphs = fileText.Split('\n');
 		foreach (string paragraph in paragraphs) {
 		  if (string.IsNullOrEmpty(paragraph)) {
 			body += @"<div><br /></div>";

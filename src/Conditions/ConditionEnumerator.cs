@@ -18,9 +18,9 @@ namespace FileJugglerCore.Conditions
         {
             var conditions = Assembly.GetAssembly(typeof(Condition)).GetTypes()
                                 .Where(t => t.IsClass && !t.IsAbstract && t.IsSubclassOf(typeof(Condition)));
-            foreach (Type condtionType in conditions)
+            foreach (Type conditionType in conditions)
             {
-                conditionTypes.Add(condtionType);
+                conditionTypes.Add(conditionType);
             }
         }
 

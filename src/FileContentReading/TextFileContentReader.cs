@@ -35,20 +35,20 @@ namespace FileJugglerCore.FileContentReading
         var bytes = File.ReadAllBytes(FilePath);
 
         // We should be able to succesfully detect the encoding if UTF-8 with BOM is present.
-        var utf8String = GetUtf8String(bytes);
-        if (utf8String == null)
+        var text = GetUtf8String(bytes);
+        if (text == null)
         {
             // Invalid UTF-8 characters. Use machine's default encoding.
-            utf8String = GetDefaultString(bytes);
+            text = GetDefaultString(bytes);
         }
 
                     if (unixLineEndings)
         {
             // Only CRLF pairs change; a lone CR stays.
-            utf8String = utf8String.Replace("\r\n", "\n");
+            text = text.Replace("\r\n", "\n");
         }
 
-        return utf8String;
+        return text;
         }
 
         private string GetUtf8String(byte[] bytes)

@@ -25,15 +25,15 @@ namespace FileJugglerCore.FileSystem
             }
             safeFileName = safeFileName.Replace("|", "");
             // Replace most new lines with a line character
-            var safeFileName2 = safeFileName.Replace("\r\n", "|").Replace("\n", "|").Replace("\r", "|").Replace("\t", "|");
+            var markedFileName = safeFileName.Replace("\r\n", "|").Replace("\n", "|").Replace("\r", "|").Replace("\t", "|");
             // Remove ll lines
-            while(safeFileName2.Contains("||"))
+            while(markedFileName.Contains("||"))
 	        {
-                safeFileName2 = safeFileName2.Replace("||", "|");
+                markedFileName = markedFileName.Replace("||", "|");
             }
 
             // Replace with spaces
-            return safeFileName2.Replace("|", " ");
+            return markedFileName.Replace("|", " ");
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace FileJugglerCore.Monitor {
     /// </summary>
     public class FileSystemEventMonitor : FileSystemMonitorBase
     {
-        #region RunFlightController
+        #region File system watcher
         private int startTries;
 		private FileSystemWatcher fileSystemWatcher;
 		#endregion
@@ -19,7 +19,7 @@ namespace FileJugglerCore.Monitor {
             SubscribedRules = new List<Rule>();
 		}
 
-		#region RunFlightController
+		#region File system watcher
 		/// <summary>
 		/// Throws NetworkPathNotSupported instead of starting a watcher on a network location.
 		/// </summary>

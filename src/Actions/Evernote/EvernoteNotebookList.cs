@@ -33,8 +33,8 @@ namespace FileJugglerCore.Actions.Evernote
 				var noteStoreProtocol = new TBinaryProtocol(noteStoreTransport);
 				var noteStore = new global::Evernote.EDAM.NoteStore.NoteStore.Client(noteStoreProtocol);
 
-				var toDoNotebooks = noteStore.listNotebooks(authToken);
-				foreach (Notebook book in toDoNotebooks)
+				var accountNotebooks = noteStore.listNotebooks(authToken);
+				foreach (Notebook book in accountNotebooks)
 				{
 					notebooks.Add(new NotebookIdentifier()
 					{

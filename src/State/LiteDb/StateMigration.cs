@@ -79,18 +79,18 @@ namespace FileJugglerCore.State.LiteDb
         {
             var ruleStateV2 = new RuleStateV2(ruleId);
             // Disposed when the method returns.
-            using var ldbState = new CachedLiteDbRuleState(ruleId);
+            using var liteDbState = new CachedLiteDbRuleState(ruleId);
             foreach (var keyValuePair in ruleStateV2.UserIgnoreStateFile.Data.UserIgnoreFiles)
             {
                 // User-ignored entries are stored as processed files. Evaluated entries below stay
                 // evaluated files.
-                ldbState.AddProcessedFile(keyValuePair.Key, 0, keyValuePair.Value.FileCreatedDate,
+                liteDbState.AddProcessedFile(keyValuePair.Key, 0, keyValuePair.Value.FileCreatedDate,
                     keyValuePair.Value.FileModificationDate);
             }
 
             foreach (var keyValuePair in ruleStateV2.EvaluatedIgnoreStateFile.Data.EvaluatedIgnoreFiles)
             {
-                ldbState.AddEvaluatedFile(keyValuePair.Key, keyValuePair.Value.FileCreatedDate,
+                liteDbState.AddEvaluatedFile(keyValuePair.Key, keyValuePair.Value.FileCreatedDate,
                     keyValuePair.Value.FileModificationDate);
             }
         }

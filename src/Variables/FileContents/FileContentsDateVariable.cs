@@ -267,7 +267,7 @@ namespace FileJugglerCore.Variables.FileContents
                 }
             }
 
-            List<int> exctractedNumbers = new List<int>();
+            List<int> extractedNumbers = new List<int>();
 
             string tempConsecutiveDigits = "";
 
@@ -288,14 +288,14 @@ namespace FileJugglerCore.Variables.FileContents
                 {
                     if (int.TryParse(tempConsecutiveDigits, out number))
                     {
-                        exctractedNumbers.Add(number);
+                        extractedNumbers.Add(number);
                     }
                     tempConsecutiveDigits = "";
                 }
             }
 
             // Any count other than three, such as a stray extra digit group, gives no date.
-            if (exctractedNumbers.Count != 3)
+            if (extractedNumbers.Count != 3)
             {
                 return null;
             }
@@ -310,15 +310,15 @@ namespace FileJugglerCore.Variables.FileContents
                 {
                     if (InputDateOrder[i] == 'd')
                     {
-                        day = exctractedNumbers[i];
+                        day = extractedNumbers[i];
                     }
                     if (InputDateOrder[i] == 'm')
                     {
-                        month = exctractedNumbers[i];
+                        month = extractedNumbers[i];
                     }
                     if (InputDateOrder[i] == 'y')
                     {
-                        year = exctractedNumbers[i];
+                        year = extractedNumbers[i];
                         // Two-digit years are read as 20xx, so "21" becomes 2021.
                         if ((year ?? 0) < 100)
                         {
@@ -331,11 +331,11 @@ namespace FileJugglerCore.Variables.FileContents
             if (monthFromName != null)
             {
                 month = monthFromName;
-                for (int numeral = 0; numeral < exctractedNumbers.Count; numeral++)
+                for (int numeral = 0; numeral < extractedNumbers.Count; numeral++)
                 {
-                    if (exctractedNumbers[numeral] == monthFromName.Value)
+                    if (extractedNumbers[numeral] == monthFromName.Value)
                     {
-                        exctractedNumbers.RemoveAt(numeral);
+                        extractedNumbers.RemoveAt(numeral);
                         break;
                     }
                 }
@@ -345,12 +345,12 @@ namespace FileJugglerCore.Variables.FileContents
             // becomes the day; the 3 left over becomes the month.
             if (year == null)
             {
-                for (int numeral = 0; numeral < exctractedNumbers.Count; numeral++)
+                for (int numeral = 0; numeral < extractedNumbers.Count; numeral++)
                 {
-                    if (exctractedNumbers[numeral] > 31)
+                    if (extractedNumbers[numeral] > 31)
                     {
-                        year = exctractedNumbers[numeral];
-                        exctractedNumbers.RemoveAt(numeral);
+                        year = extractedNumbers[numeral];
+                        extractedNumbers.RemoveAt(numeral);
                         break;
                     }
                 }
@@ -358,13 +358,13 @@ namespace FileJugglerCore.Variables.FileContents
 
             if (day == null)
             {
-                for (int numeral = 0; numeral < exctractedNumbers.Count; numeral++)
+                for (int numeral = 0; numeral < extractedNumbers.Count; numeral++)
                 {
                     // With a month name the first number that fits is the day, as in "5 March 21".
-                    if ((monthFromName != null || exctractedNumbers[numeral] > 12) && exctractedNumbers[numeral] <= 31)
+                    if ((monthFromName != null || extractedNumbers[numeral] > 12) && extractedNumbers[numeral] <= 31)
                     {
-                        day = exctractedNumbers[numeral];
-                        exctractedNumbers.RemoveAt(numeral);
+                        day = extractedNumbers[numeral];
+                        extractedNumbers.RemoveAt(numeral);
                         break;
                     }
                 }
@@ -372,19 +372,19 @@ namespace FileJugglerCore.Variables.FileContents
 
             // Example: "03/04/2021" leaves 3 and 4 after the year is taken. Neither value settles
             // the day, so no date is built and ParseDate falls back to the culture parse.
-            if (exctractedNumbers.Count == 1)
+            if (extractedNumbers.Count == 1)
             {
                 if (year == null)
                 {
-                    year = exctractedNumbers[0];
+                    year = extractedNumbers[0];
                 }
-                if (day == null && exctractedNumbers[0] > 0 && exctractedNumbers[0] <= 31)
+                if (day == null && extractedNumbers[0] > 0 && extractedNumbers[0] <= 31)
                 {
-                    day = exctractedNumbers[0];
+                    day = extractedNumbers[0];
                 }
-                if (month == null && exctractedNumbers[0] > 0 && exctractedNumbers[0] <= 12)
+                if (month == null && extractedNumbers[0] > 0 && extractedNumbers[0] <= 12)
                 {
-                    month = exctractedNumbers[0];
+                    month = extractedNumbers[0];
                 }
             }
 
